@@ -144,8 +144,8 @@ namespace EnvInfo
 
         private static bool IsRegistryKeyExists(RegistryHive hive, string key)
         {
-            // OpenRemoteBaseKey with an empty machine name opens the local registry.
-            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(hive, string.Empty))
+            // OpenBaseKey opens the local registry.
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
             {
                 if (baseKey != null)
                 {
@@ -165,7 +165,7 @@ namespace EnvInfo
         /// </summary>
         private static string[] GetRegistryKeySubKeyNames(RegistryHive hive, string key)
         {
-            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(hive, string.Empty))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
             {
                 if (baseKey != null)
                 {
@@ -205,7 +205,7 @@ namespace EnvInfo
 
             string[] keyPaths = { keyPath64, keyPath32 };
 
-            using (var hklm64Key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty))
+            using (var hklm64Key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
             {
                 if (hklm64Key != null)
                 {

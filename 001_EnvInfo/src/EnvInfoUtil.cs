@@ -16,7 +16,7 @@ namespace EnvInfo
         {
             // from MSDN: By default, 32-bit applications that access a 64-bit registry will be redirected to the 32-bit view
 
-            using (RegistryKey hklm = RegistryKey.OpenRemoteBaseKey(hive, string.Empty))
+            using (RegistryKey hklm = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
             {
                 if (hklm != null)
                 {
@@ -36,7 +36,7 @@ namespace EnvInfo
 
         public static bool IsRegistryKeyExists(RegistryHive hive, string key)
         {
-            using (RegistryKey hklm = RegistryKey.OpenRemoteBaseKey(hive, string.Empty))
+            using (RegistryKey hklm = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
             {
                 if (hklm != null)
                 {

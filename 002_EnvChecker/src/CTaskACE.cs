@@ -65,9 +65,9 @@ namespace EnvChecker
 
         private bool CheckIfACE2016IsInstalled()
         {
-            // An empty machine name opens the local classes root; the provider counts as installed
-            // when its ProgID key exists.
-            using (RegistryKey remoteLocalMccKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.ClassesRoot, string.Empty))
+            // The provider counts as installed when its ProgID key exists in the local classes
+            // root.
+            using (RegistryKey remoteLocalMccKey = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Default))
             {
                 using (RegistryKey msOleDbAceKey = RegistryUtils.OpenSubKeyRetry(remoteLocalMccKey, @"Microsoft.ACE.OLEDB.16.0", RegistryKeyPermissionCheck.ReadSubTree))
                 {
@@ -82,7 +82,7 @@ namespace EnvChecker
 
         private bool CheckIfACE2010IsInstalled()
         {
-            using (RegistryKey remoteLocalMccKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.ClassesRoot, string.Empty))
+            using (RegistryKey remoteLocalMccKey = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Default))
             {
                 using (RegistryKey msOleDbAceKey = RegistryUtils.OpenSubKeyRetry(remoteLocalMccKey, @"Microsoft.ACE.OLEDB.12.0", RegistryKeyPermissionCheck.ReadSubTree))
                 {

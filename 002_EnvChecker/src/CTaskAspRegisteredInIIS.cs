@@ -28,8 +28,8 @@ namespace EnvChecker
             try
             {
                 string version = null;
-                // An empty machine name opens the local machine's hive rather than a remote one.
-                using (RegistryKey remoteHKCU = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty))
+                // Opens the local machine's hive.
+                using (RegistryKey remoteHKCU = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
                 {
                     if (remoteHKCU != null)
                     {

@@ -16,9 +16,9 @@ namespace EnvChecker
 
 		protected List<string> GetOfficeAppPaths(string progID)
 		{
-			// An empty machine name opens the local HKEY_LOCAL_MACHINE. If the key cannot be
-			// opened the method returns null, not an empty list, so callers must handle both.
-			using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, String.Empty))
+			// Opens the local HKEY_LOCAL_MACHINE. If the key cannot be opened the method returns
+			// null, not an empty list, so callers must handle both.
+			using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
 			{
 				if (baseKey != null)
 				{

@@ -81,7 +81,7 @@ namespace EnvChecker
             try
             {
                 string msAddInName = null;
-                using (RegistryKey lmKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, String.Empty))
+                using (RegistryKey lmKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
                 {
                     if (lmKey != null)
                     {

@@ -32,8 +32,8 @@ namespace EnvChecker.excelInterop
             // </summary>
 
             // Open the local machine key
-            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine,
-                string.Empty))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine,
+                RegistryView.Default))
             {
                 // Iterate over possible product IDs
                 if (baseKey != null)

@@ -1,0 +1,8 @@
+namespace EnvInfo
+{
+	public enum OSArchitecture
+	{
+		x86,
+		x64
+	}
+}
