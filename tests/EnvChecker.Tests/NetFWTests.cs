@@ -30,5 +30,17 @@ namespace EnvChecker.Tests
             DownloadItem download = Assert.Single(task.downloadItems);
             Assert.Equal("https://dotnet.microsoft.com/download/dotnet-framework/net48", download.url);
         }
+
+        [Fact]
+        public void Server2016Release1709GetsTheDownloadOf472()
+        {
+            SetWindows("16299", "ServerNT");
+            Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ReleaseId", "1709");
+            CTaskNetFW task = new CTaskNetFW();
+            task.DoCheck();
+            DownloadItem download = Assert.Single(task.downloadItems);
+            Assert.Equal("Microsoft .NET Framework 4.7.2", download.name);
+            Assert.Equal("https://dotnet.microsoft.com/download/dotnet-framework/net472", download.url);
+        }
     }
 }

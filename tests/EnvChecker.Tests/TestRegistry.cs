@@ -27,5 +27,16 @@ namespace EnvChecker.Tests
             using (RegistryKey k = hive.CreateSubKey(key))
                 k.SetValue(name, value);
         }
+
+        /// <summary>
+        /// Windows 10 and later: version 10.0 and a build; productType is "WinNT" or "ServerNT".
+        /// </summary>
+        protected static void SetWindows(string build, string productType)
+        {
+            Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", 10);
+            Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMinorVersionNumber", 0);
+            Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuild", build);
+            Set(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Control\ProductOptions", "ProductType", productType);
+        }
     }
 }
