@@ -560,6 +560,9 @@ namespace EnvChecker
                     if (l != null)
                     {
                         l.MaximumSize = new System.Drawing.Size(p.Width - l.Left, 0);
+                        // Mono's AutoSize keeps a label on one line within MaximumSize, so the
+                        // wrapped height is kept as its minimum.
+                        l.MinimumSize = new System.Drawing.Size(0, l.GetPreferredSize(l.MaximumSize).Height);
                     }
                 }
             }
