@@ -79,5 +79,12 @@ namespace EnvChecker.Tests
             Assert.Equal(CTask.CResult.warning, task.result);
             Assert.StartsWith("Error occurred during the checking of Microsoft Office 2007 PDF add-in on your machine: ", task.doneTitle);
         }
+
+        [Fact]
+        public void CheckExcelReturnsWhyExcelCannotBeUsed()
+        {
+            // Excel is started through COM, which Mono lacks.
+            Assert.StartsWith("Error communicating with Excel: ", excelInterop.CExcelInterop.CheckExcel());
+        }
     }
 }
