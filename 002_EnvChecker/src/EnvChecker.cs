@@ -179,12 +179,9 @@ namespace EnvChecker
 
 
 
-                // Added only once its result is final. RefreshItems reads this list and shows each
-                // entry once.
-                tasksExecuted.Add(c);
-
-                // The second report lets the UI draw the finished result for this task.
-                worker.ReportProgress(percentComplete);
+                // The second report hands the finished task to the UI thread, which adds it to
+                // tasksExecuted and draws its result.
+                worker.ReportProgress(percentComplete, c);
 
                 // If the user has clicked cancel, exit the loop
                 if ( worker.CancellationPending)
@@ -273,6 +270,11 @@ namespace EnvChecker
 
             if((BackgroundWorker)sender != backgroundWorker)
                 return;
+
+            // Added only once its result is final. RefreshItems reads this list and shows each
+            // entry once.
+            if (e.UserState != null)
+                tasksExecuted.Add((CTask)e.UserState);
 
             // Clamped because ToolStripProgressBar.Value throws outside its range.
             this.progressBar.Value = Math.Min(Math.Max(e.ProgressPercentage, 0), 100);

@@ -143,6 +143,22 @@ namespace EnvChecker.Tests
         }
 
         [Fact]
+        public void RecheckRightAfterCancelShowsOnlyTheNewRun()
+        {
+            form.Show();
+            RunToTheEnd();
+            List<string> rows = Rows();
+            ((Button)Find("ButtonCheckAgain")).PerformClick();
+            Assert.True(Pump(() => Rows().Count > 0));
+            // The cancelled worker still finishes the check it is in.
+            ((Button)Find("ButtonCancel")).PerformClick();
+            ((Button)Find("ButtonCheckAgain")).PerformClick();
+            RunToTheEnd();
+
+            Assert.Equal(rows, Rows());
+        }
+
+        [Fact]
         public void ExitClosesTheWindow()
         {
             form.Show();
