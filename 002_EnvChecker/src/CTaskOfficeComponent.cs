@@ -108,7 +108,7 @@ namespace EnvChecker
 
 		/// <param name="pathWithArguments">The path to the Office application may contain command line arguments, eg '"c:\Program Files\Microsoft Office\OFFICE11\EXCEL.EXE" /automation'.</param>
 		/// <returns>Returns the path without the command line arguments</returns>
-		private string GetExeFilePath(string pathWithArguments)
+		internal static string GetExeFilePath(string pathWithArguments)
 		{
 			string exeExtension = ".exe";
 

@@ -1,3 +1,4 @@
+using System.IO;
 using Microsoft.Win32;
 using Xunit;
 
@@ -78,6 +79,27 @@ namespace EnvChecker.Tests
             task.DoCheck();
             Assert.Equal(CTask.CResult.warning, task.result);
             Assert.StartsWith("Error occurred during the checking of Microsoft Office 2007 PDF add-in on your machine: ", task.doneTitle);
+        }
+
+        [Fact]
+        public void FindsTheCompatibilityPackBesideAnExcelWhosePathHasSpaces()
+        {
+            string office = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "Microsoft Office");
+            Directory.CreateDirectory(Path.Combine(office, "Office16"));
+            Directory.CreateDirectory(Path.Combine(office, "Office12"));
+            File.WriteAllText(Path.Combine(office, "Office16", "EXCEL.EXE"), "");
+            File.WriteAllText(Path.Combine(office, "Office12", "excelcnv.exe"), "");
+            const string clsid = "{00024500-0000-0000-C000-000000000046}";
+            Set(Registry.LocalMachine, @"SOFTWARE\Classes\Excel.Application.16\CLSID", "", clsid);
+            Set(Registry.LocalMachine, @"SOFTWARE\Classes\CLSID\" + clsid + @"\LocalServer32", "", "\"" + Path.Combine(office, "Office16", "EXCEL.EXE") + "\" /automation");
+            try
+            {
+                Assert.True(excelInterop.ExcelCompatibilityPackWorker.Check());
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(office), true);
+            }
         }
 
         [Fact]

@@ -77,7 +77,7 @@ namespace EnvChecker.excelInterop
                                 if (exe != null)
                                 {
                                     //parse the default value string
-                                    string execPath = Path.GetFullPath(exe.ToString().Split(' ')[0]);
+                                    string execPath = Path.GetFullPath(CTaskOfficeComponent.GetExeFilePath(exe.ToString()));
 
                                     if (File.Exists(execPath))
                                         exePaths.Add(execPath);
