@@ -189,10 +189,12 @@ namespace EnvChecker
             {
                 // Reading Status throws when the service does not exist, so reaching the next line
                 // means the service is installed.
-                ServiceController svcIisAdmin = new ServiceController("IISADMIN");
-                ServiceControllerStatus svcIisAdminStatus = svcIisAdmin.Status;
-                bIisAdminFound = true;
-                bIisAdminRunning = svcIisAdminStatus == ServiceControllerStatus.Running;
+                using (ServiceController svcIisAdmin = new ServiceController("IISADMIN"))
+                {
+                    ServiceControllerStatus svcIisAdminStatus = svcIisAdmin.Status;
+                    bIisAdminFound = true;
+                    bIisAdminRunning = svcIisAdminStatus == ServiceControllerStatus.Running;
+                }
             }
             catch
             {
@@ -200,10 +202,12 @@ namespace EnvChecker
 
             try
             {
-                ServiceController svcWorldWideWebPub = new ServiceController("W3SVC");
-                ServiceControllerStatus svcWorldWideWebPubStatus = svcWorldWideWebPub.Status;
-                bWorldWideWebPubFound = true;
-                bWorldWideWebPubRunning = svcWorldWideWebPubStatus == ServiceControllerStatus.Running;
+                using (ServiceController svcWorldWideWebPub = new ServiceController("W3SVC"))
+                {
+                    ServiceControllerStatus svcWorldWideWebPubStatus = svcWorldWideWebPub.Status;
+                    bWorldWideWebPubFound = true;
+                    bWorldWideWebPubRunning = svcWorldWideWebPubStatus == ServiceControllerStatus.Running;
+                }
             }
             catch
             {

@@ -9,7 +9,7 @@ namespace EnvChecker.excelInterop
 {
     /// <summary>
     /// Switches the calling thread to en-US while talking to Excel, and restores the culture saved
-    /// the first time.
+    /// the first time on that thread.
     /// </summary>
     public class ExcelCultureInfoUtils
     {
@@ -18,6 +18,7 @@ namespace EnvChecker.excelInterop
         /// This function sets the culture for excel to US English, because Excel gets confused when the CurrentCultureset to anything
         /// else when trying to parse <!-- CDATA INDICATOR [[--> cell formula <!-- ]] CDATA INDICATOR -->
         /// </summary>
+        [ThreadStatic]
         private static CultureInfo orgCultureInfo;//this should hold the original culture must be static for the oExcel pointer to work
         public static void SetEnglishCulture(ref Microsoft.Office.Interop.Excel.Application oExcel)
         {
