@@ -532,6 +532,20 @@ namespace EnvInfo
 							case OSProductType.Workstation:
 								switch (OSMajorVersion)
 								{
+									case 3:
+										return OSVersion.WinNT351;
+									case 4:
+										return OSVersion.WinNT4;
+									case 5:
+										switch (OSMinorVersion)
+										{
+											case 0:
+												return OSVersion.Win2000;
+											case 1:
+												return OSVersion.WinXP;
+											default:
+												return OSVersion.WinXPx64;
+										}
 									case 6:
 										switch (OSMinorVersion)
 										{
@@ -556,8 +570,7 @@ namespace EnvInfo
 											return OSVersion.Win10;
 										else
 											return OSVersion.Win11;
-									// Any major version other than 6 or 10 maps to Win11,
-									// including older values such as 5.
+									// Any other major version maps to Win11.
 									default:
 										return OSVersion.Win11;
 								}/* non-reachable */ break;
@@ -566,6 +579,18 @@ namespace EnvInfo
 							default:
 								switch (OSMajorVersion)
 								{
+									case 3:
+										return OSVersion.WinNT351;
+									case 4:
+										return OSVersion.WinNT4;
+									case 5:
+										switch (OSMinorVersion)
+										{
+											case 0:
+												return OSVersion.Win2000;
+											default:
+												return OSVersion.Win2003;
+										}
 									case 6:
 										switch (OSMinorVersion)
 										{
@@ -606,8 +631,7 @@ namespace EnvInfo
 											// 14393.
 											return OSVersion.Win2016; // Best guess
 										}
-									// Any major version other than 6 or 10 maps to Win2025,
-									// including older values such as 5.
+									// Any other major version maps to Win2025.
 									default:
 										return OSVersion.Win2025;
 								}/* non-reachable */ break;
@@ -783,8 +807,7 @@ namespace EnvInfo
 
 		/// <summary>
 		/// Copies fields directly, bypassing the property getters, so copying never throws on an
-		/// instance without extended properties. os6Edition and OSArchitecture are not among the
-		/// copied fields.
+		/// instance without extended properties.
 		/// </summary>
 		void CopyThis(OSVersionInfo o)
 		{
@@ -799,6 +822,8 @@ namespace EnvInfo
 			_ServicePackMinor = o._ServicePackMinor;
 			_Reserved = o._Reserved;
 			ExtendedPropertiesAreSet = o.ExtendedPropertiesAreSet;
+			_OSArchitecture = o._OSArchitecture;
+			os6Edition = o.os6Edition;
 		}
 
 		/// <summary>
@@ -883,7 +908,7 @@ namespace EnvInfo
 		/// <summary>
 		/// Intended use: OSVersionInfo.OSMinorVersion = OSVersionInfo.MinorVersionConst.Win2000;
 		/// </summary>
-		private class MinorVersionConst
+		public class MinorVersionConst
 		{
 			public const int Win32s   = 0;
 			public const int Win95    = 0;

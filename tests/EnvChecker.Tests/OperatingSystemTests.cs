@@ -51,6 +51,9 @@ namespace EnvChecker.Tests
         [InlineData(OSProductType.Server, 10, 0, "20348", OSVersion.Win2022)]
         [InlineData(OSProductType.Server, 10, 0, "26100", OSVersion.Win2025)]
         [InlineData(OSProductType.Server, 6, 1, "7601", OSVersion.Win2008R2)]
+        [InlineData(OSProductType.Workstation, 5, 1, "2600", OSVersion.WinXP)]
+        [InlineData(OSProductType.Workstation, 4, 0, "1381", OSVersion.WinNT4)]
+        [InlineData(OSProductType.Server, 5, 2, "3790", OSVersion.Win2003)]
         public void MapsVersionProductTypeAndBuildToARelease(OSProductType type, int major, int minor, string build, OSVersion release)
         {
             // The server build is read from the registry, the workstation build from the instance.
@@ -59,6 +62,19 @@ namespace EnvChecker.Tests
             os.BuildNumber = int.Parse(build);
 
             Assert.Equal(release, os.OSVersion);
+        }
+
+        [Fact]
+        public void ACloneKeepsTheEditionAndArchitecture()
+        {
+            SetWindows("17763", "ServerNT");
+            OperatingSystemVersion os = OperatingSystemVersion.Current;
+            os.os6Edition = OS6Edition.PRODUCT_STANDARD_SERVER;
+
+            OSVersionInfo copy = (OSVersionInfo)os.Clone();
+
+            Assert.Equal("Windows 2019 Standard Server Server v10.0.17763", copy.ToString());
+            Assert.Equal(os.OSArchitecture, copy.OSArchitecture);
         }
 
         [Fact]
