@@ -67,9 +67,9 @@ namespace EnvChecker
         {
             // The provider counts as installed when its ProgID key exists in the local classes
             // root.
-            using (RegistryKey remoteLocalMccKey = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Default))
+            using (RegistryKey classesRootKey = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Default))
             {
-                using (RegistryKey msOleDbAceKey = RegistryUtils.OpenSubKeyRetry(remoteLocalMccKey, @"Microsoft.ACE.OLEDB.16.0", RegistryKeyPermissionCheck.ReadSubTree))
+                using (RegistryKey msOleDbAceKey = RegistryUtils.OpenSubKeyRetry(classesRootKey, @"Microsoft.ACE.OLEDB.16.0", RegistryKeyPermissionCheck.ReadSubTree))
                 {
                     if (msOleDbAceKey != null)
                     {
@@ -82,9 +82,9 @@ namespace EnvChecker
 
         private bool CheckIfACE2010IsInstalled()
         {
-            using (RegistryKey remoteLocalMccKey = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Default))
+            using (RegistryKey classesRootKey = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Default))
             {
-                using (RegistryKey msOleDbAceKey = RegistryUtils.OpenSubKeyRetry(remoteLocalMccKey, @"Microsoft.ACE.OLEDB.12.0", RegistryKeyPermissionCheck.ReadSubTree))
+                using (RegistryKey msOleDbAceKey = RegistryUtils.OpenSubKeyRetry(classesRootKey, @"Microsoft.ACE.OLEDB.12.0", RegistryKeyPermissionCheck.ReadSubTree))
                 {
                     if (msOleDbAceKey != null)
                     {

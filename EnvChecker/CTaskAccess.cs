@@ -98,9 +98,9 @@ namespace EnvChecker
                 try
                 {
                     int ver;
-                    bool bHasWow6432Node;
+                    bool bIsC2R;
                     bool? bIsApp64Bits;
-                    if (EnvInfo.EnvInfoUtil.GetLocalAccessInfoFromReg(out ver, out bHasWow6432Node, out bIsApp64Bits))
+                    if (EnvInfo.EnvInfoUtil.GetLocalAccessInfoFromReg(out ver, out bIsC2R, out bIsApp64Bits))
                     {
                         // Registry versions below 13 are ignored entirely, so they neither set
                         // found nor add a name.

@@ -29,15 +29,15 @@ namespace EnvChecker
             {
                 string version = null;
                 // Opens the local machine's hive.
-                using (RegistryKey remoteHKCU = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
+                using (RegistryKey localMachineKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
                 {
-                    if (remoteHKCU != null)
+                    if (localMachineKey != null)
                     {
-                        using (RegistryKey remoteLocalMccKey = remoteHKCU.OpenSubKey("SOFTWARE\\Microsoft\\ASP.NET", RegistryKeyPermissionCheck.ReadSubTree))
+                        using (RegistryKey aspNetKey = localMachineKey.OpenSubKey("SOFTWARE\\Microsoft\\ASP.NET", RegistryKeyPermissionCheck.ReadSubTree))
                         {
-                            if (remoteLocalMccKey != null)
+                            if (aspNetKey != null)
                             {
-                                object reg = remoteLocalMccKey.GetValue("RootVer");
+                                object reg = aspNetKey.GetValue("RootVer");
                                 if (reg != null)
                                 {
                                     version = reg.ToString();

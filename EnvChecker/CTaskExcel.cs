@@ -119,9 +119,9 @@ namespace EnvChecker
                 try
                 {
                     int ver;
-                    bool bHasWow6432Node;
+                    bool bIsC2R;
                     bool? bIsApp64Bits;
-                    if (EnvInfo.EnvInfoUtil.GetLocalExcelInfoFromReg(out ver, out bHasWow6432Node, out bIsApp64Bits))
+                    if (EnvInfo.EnvInfoUtil.GetLocalExcelInfoFromReg(out ver, out bIsC2R, out bIsApp64Bits))
                     {
                         // Registry versions below 13 are ignored, so they cannot change found or
                         // the pack requirement.

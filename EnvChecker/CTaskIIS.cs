@@ -90,7 +90,7 @@ namespace EnvChecker
 
             int? verIisMaj = null;
             int? verIisMin = null;
-            bool bReq_IIS_6_Metabase_and_IIS_6_configuration_compatibility = false;
+            bool bIisOlderThan6 = false;
 
             bool req_IIS_Metabase_and_IIS_6_Configuration_Compatibility = false;
             bool req_IIS_ASP = false;
@@ -114,7 +114,7 @@ namespace EnvChecker
                     verIisMin = iisMin;
                     // Only a known version below 6 triggers the early failure below; an unknown
                     // version continues to the service checks.
-                    bReq_IIS_6_Metabase_and_IIS_6_configuration_compatibility = verIisMaj.HasValue && verIisMaj.Value < 6; // < IIS 6
+                    bIisOlderThan6 = verIisMaj.HasValue && verIisMaj.Value < 6; // < IIS 6
                     if (verIisMaj.HasValue && verIisMaj.Value >= 7) // IIS 7, 7.5, 8, 8.5, 10+
                     {
                         bool hasNetFw45BuiltIn = this.OsHasNetFw45BuiltIn();
@@ -178,7 +178,7 @@ namespace EnvChecker
             }
 
             bool bReqIisOptionalFeaturesIssues = false;
-            if (bReq_IIS_6_Metabase_and_IIS_6_configuration_compatibility)
+            if (bIisOlderThan6)
             {
                 doneTitle = "Internet Information Services (IIS Admin) service version 6 or newer is not installed.";
                 result = CTask.CResult.failure;
@@ -416,11 +416,11 @@ namespace EnvChecker
                                 if (value.Contains("ASP.NET v4.0"))
                                 {
 
-                                    string[] expdata4 = value.Split(new char[] { ',' });
-                                    if (expdata4.Length >= 2)
+                                    string[] entryFields = value.Split(new char[] { ',' });
+                                    if (entryFields.Length >= 2)
                                     {
-                                        string strAllowed = expdata4[0];
-                                        string strExtension = expdata4[1];
+                                        string strAllowed = entryFields[0];
+                                        string strExtension = entryFields[1];
                                         if (strAllowed == "0")
                                         {
                                             listProhibited.Add(strExtension);

@@ -37,14 +37,14 @@ namespace EnvChecker
                 if (mdacVer != null)
                 {
                     string strMdacVer = mdacVer.ToString();
-                    string[] majoMinor = strMdacVer.Split(new char[] { '.' });
+                    string[] majorMinor = strMdacVer.Split(new char[] { '.' });
                     // Combines the major version with the first digit of the minor version, so
                     // "2.81.1117.0" gives 28 and "2.71" gives 27. A version with no dot throws and
                     // is reported as a check error.
-                    int verMajMin = int.Parse(majoMinor[0]) * 10 + int.Parse(majoMinor[1].Substring(0, 1));
+                    int verMajMin = int.Parse(majorMinor[0]) * 10 + int.Parse(majorMinor[1].Substring(0, 1));
                     if (verMajMin >= 28)
                     {
-                        doneTitle = string.Format("Microsoft Data Access Components (MDAC) Version {0}.{1} was found to be installed on your machine.", majoMinor[0], majoMinor[1]);
+                        doneTitle = string.Format("Microsoft Data Access Components (MDAC) Version {0}.{1} was found to be installed on your machine.", majorMinor[0], majorMinor[1]);
                         result = CTask.CResult.success;
                     }
                     else

@@ -55,16 +55,16 @@ namespace EnvChecker
 					{
 						// try the default location
 						// SOFTWARE\\Classes\\CLSID\\{000209FF-0000-0000-C000-000000000046}\\LocalServer32
-						string excelCLSID = String.Format("SOFTWARE\\Classes\\CLSID\\{0}\\LocalServer32", clsid);
+						string localServerKey = String.Format("SOFTWARE\\Classes\\CLSID\\{0}\\LocalServer32", clsid);
 						// The native view is tried first, and Wow6432Node only when it yields no
 						// existing file, so one CLSID adds at most one path.
-						string ret = GetAppPath(baseKey, excelCLSID);
+						string ret = GetAppPath(baseKey, localServerKey);
 						if (ret == null)
 						{
 							// if none found look in the Wow6432Node location
 							// SOFTWARE\\Classes\\Wow6432Node\\CLSID\\{000209FF-0000-0000-C000-000000000046}\\LocalServer32
-							string x64ExcelCLSID = String.Format("SOFTWARE\\Classes\\Wow6432Node\\CLSID\\{0}\\LocalServer32", clsid);
-							ret = GetAppPath(baseKey, x64ExcelCLSID);
+							string wow6432LocalServerKey = String.Format("SOFTWARE\\Classes\\Wow6432Node\\CLSID\\{0}\\LocalServer32", clsid);
+							ret = GetAppPath(baseKey, wow6432LocalServerKey);
 						}
 
 						if (ret != null)
@@ -159,8 +159,8 @@ namespace EnvChecker
                 foreach (string path in paths)
                 {
 					// this will find office2007 in any office version above 2007 
-					string programFiles = Path.GetDirectoryName(path);
-					DirectoryInfo officeDir = new DirectoryInfo(programFiles);
+					string appDir = Path.GetDirectoryName(path);
+					DirectoryInfo officeDir = new DirectoryInfo(appDir);
 					if (officeDir != null && officeDir.Exists)
 					{
 						// Looks for an Office12 folder beside the found application's folder, e.g.
@@ -190,15 +190,15 @@ namespace EnvChecker
 		{
 			try
 			{
-				int version;
+				int handle;
 
 				// A size of zero means the file has no version resource or could not be read.
-				int lenFileInfo = Win32Imports.GetFileVersionInfoSize(filePath, out version);
+				int lenFileInfo = Win32Imports.GetFileVersionInfoSize(filePath, out handle);
 				if (lenFileInfo == 0)
 					return null;
 
 				byte[] dataBuffer = new byte[lenFileInfo];
-				if (!Win32Imports.GetFileVersionInfo(filePath, version, lenFileInfo, dataBuffer))
+				if (!Win32Imports.GetFileVersionInfo(filePath, handle, lenFileInfo, dataBuffer))
 					return null;
 
 				unsafe

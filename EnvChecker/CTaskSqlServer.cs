@@ -60,17 +60,17 @@ namespace EnvChecker
 
 			// The result is enumerated directly below, so this reader must return an empty array,
 			// not null, when a view has no value.
-			string[] srvNames = rdr.ReadRegistryValueData(RegistryHiveWow.Wow64, Registry.LocalMachine, @"SOFTWARE\Microsoft\Microsoft SQL Server", @"InstalledInstances");
-			string[] srvNames64 = rdr.ReadRegistryValueData(RegistryHiveWow.Wow6432, Registry.LocalMachine, @"SOFTWARE\Microsoft\Microsoft SQL Server", @"InstalledInstances");
+			string[] srvNames64 = rdr.ReadRegistryValueData(RegistryHiveWow.Wow64, Registry.LocalMachine, @"SOFTWARE\Microsoft\Microsoft SQL Server", @"InstalledInstances");
+			string[] srvNames32 = rdr.ReadRegistryValueData(RegistryHiveWow.Wow6432, Registry.LocalMachine, @"SOFTWARE\Microsoft\Microsoft SQL Server", @"InstalledInstances");
 
 			List<SqlServerLocal> result = new List<SqlServerLocal>();
 
-			foreach (string srvName in srvNames)
+			foreach (string srvName in srvNames64)
 				result.Add(new SqlServerLocal(srvName));
 
 			// An instance visible in both registry views is listed twice; entries are not
 			// deduplicated.
-			foreach (string srvName in srvNames64)
+			foreach (string srvName in srvNames32)
 				result.Add(new SqlServerLocal(srvName));
 
 			return result;
@@ -212,17 +212,17 @@ namespace EnvChecker
 		{
 			try
 			{
-				List<SqlServerInstance> sLocalAvailable = GetAvailableInstances();
-				if (sLocalAvailable != null && sLocalAvailable.Count > 0)
+				List<SqlServerInstance> sAvailable = GetAvailableInstances();
+				if (sAvailable != null && sAvailable.Count > 0)
 				{
 					List<string> sRemote = new List<string>();
 					List<string> sLocal = new List<string>();
-					foreach (SqlServerInstance sLocalInstance in sLocalAvailable)
+					foreach (SqlServerInstance sInstance in sAvailable)
 					{
-						if (sLocalInstance.isLocal)
-							sLocal.Add(sLocalInstance.Print());
+						if (sInstance.isLocal)
+							sLocal.Add(sInstance.Print());
 						else
-							sRemote.Add(sLocalInstance.Print());
+							sRemote.Add(sInstance.Print());
 					}
 
 					if (sLocal.Count > 0 || sRemote.Count > 0)

@@ -140,8 +140,8 @@ namespace EnvChecker
                     osDescription += " ";
                 }
                 // Anything other than x64 is shown as "x32".
-                bool wow64 = (os.OSArchitecture == EnvInfo.OSArchitecture.x64);
-                osDescription += wow64 ? "x64" : "x32";
+                bool isX64 = (os.OSArchitecture == EnvInfo.OSArchitecture.x64);
+                osDescription += isX64 ? "x64" : "x32";
                 sb.Append(String.Format("Operating System: {0} {1} v{2}", os.OSVersionString, osDescription, os.VersionString));
                 if (os.OSServicePackMajor > 0)
                 {

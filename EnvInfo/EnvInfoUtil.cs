@@ -16,15 +16,15 @@ namespace EnvInfo
         {
             // from MSDN: By default, 32-bit applications that access a 64-bit registry will be redirected to the 32-bit view
 
-            using (RegistryKey hklm = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
             {
-                if (hklm != null)
+                if (baseKey != null)
                 {
-                    using (RegistryKey hive_key = RegistryUtils.OpenSubKeyRetry(hklm, key, RegistryKeyPermissionCheck.ReadSubTree))
+                    using (RegistryKey subKey = RegistryUtils.OpenSubKeyRetry(baseKey, key, RegistryKeyPermissionCheck.ReadSubTree))
                     {
-                        if (hive_key != null)
+                        if (subKey != null)
                         {
-                            object value = hive_key.GetValue(valueName, null);
+                            object value = subKey.GetValue(valueName, null);
                             if (value != null)
                                 return value;
                         }
@@ -36,13 +36,13 @@ namespace EnvInfo
 
         public static bool IsRegistryKeyExists(RegistryHive hive, string key)
         {
-            using (RegistryKey hklm = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
             {
-                if (hklm != null)
+                if (baseKey != null)
                 {
-                    using (RegistryKey hive_key = RegistryUtils.OpenSubKeyRetry(hklm, key, RegistryKeyPermissionCheck.ReadSubTree))
+                    using (RegistryKey subKey = RegistryUtils.OpenSubKeyRetry(baseKey, key, RegistryKeyPermissionCheck.ReadSubTree))
                     {
-                        if (hive_key != null)
+                        if (subKey != null)
                             return true;
                     }
                 }
