@@ -42,7 +42,7 @@ namespace EnvChecker.excelInterop
         private IMessageFilter oldFilter;
 
         private const int SERVERCALL_ISHANDLED = 0;
-        private const int PENDINGMSG_WAITNOPROCESS = 2;
+        private const int PENDINGMSG_WAITDEFPROCESS = 2;
 
         [DllImport("ole32.dll")]
         private static extern int CoRegisterMessageFilter(IMessageFilter lpMessageFilter,
@@ -88,7 +88,7 @@ namespace EnvChecker.excelInterop
             lpInterfaceInfo)
         {
             //Return the flag SERVERCALL_ISHANDLED.
-            return 0;
+            return SERVERCALL_ISHANDLED;
         }
 
         // Thread call was rejected, so try again after 100 milliseconds.
@@ -104,7 +104,7 @@ namespace EnvChecker.excelInterop
             , int dwTickCount, int dwPendingType)
         {
             //Return the flag PENDINGMSG_WAITDEFPROCESS.
-            return 2;
+            return PENDINGMSG_WAITDEFPROCESS;
         }
 
         #endregion
