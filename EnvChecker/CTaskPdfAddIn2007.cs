@@ -35,13 +35,13 @@ namespace EnvChecker
             {
                 if (key != null)
                 {
-                    object val1 = key.GetValue("Publisher");
-                    object val2 = key.GetValue("URLInfoAbout");
+                    object publisher = key.GetValue("Publisher");
+                    object urlInfoAbout = key.GetValue("URLInfoAbout");
                     object displayName = key.GetValue("DisplayName");
                     // Publisher and support link must match exactly and case-sensitively, while
                     // the display name check is case-insensitive.
-                    if (val1 != null && val1.ToString() == "Microsoft Corporation" &&
-                        val2 != null && val2.ToString() == "http://www.microsoft.com/support" &&
+                    if (publisher != null && publisher.ToString() == "Microsoft Corporation" &&
+                        urlInfoAbout != null && urlInfoAbout.ToString() == "http://www.microsoft.com/support" &&
                         displayName != null)
                     {
                         string displayVal = displayName.ToString();
