@@ -160,12 +160,7 @@ namespace EnvChecker
                 {
                     // hasOffice2007 is taken from HasExcel2007 whatever the Excel result was.
                     var exc = c as CTaskExcel;
-                    switch (c.result)
-                    {
-                        default:
-                            hasOffice2007 = exc.HasExcel2007();
-                            break;
-                    }
+                    hasOffice2007 = exc.HasExcel2007();
                 }
                 else if (c is CTaskNetFW)
                 {
@@ -268,7 +263,7 @@ namespace EnvChecker
             if(userCancelled)
                 return;
 
-            if((BackgroundWorker)sender != backgroundWorker)
+            if(sender != backgroundWorker)
                 return;
 
             // Added only once its result is final. RefreshItems reads this list and shows each
@@ -297,7 +292,7 @@ namespace EnvChecker
         {
             // After a cancel the field is null or belongs to a newer run, so FinishWorkMode is not
             // run a second time.
-            if ((BackgroundWorker)sender != backgroundWorker)
+            if (sender != backgroundWorker)
                 return;
 
             FinishWorkMode();
@@ -870,8 +865,7 @@ namespace EnvChecker
             }
             finally
             {
-                IntPtr nptr = IntPtr.Zero;
-                if (!nptr.Equals(buffer))
+                if (buffer != IntPtr.Zero)
                 {
                     NetApiBufferFree(buffer);
                 }

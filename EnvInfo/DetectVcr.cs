@@ -138,8 +138,7 @@ namespace EnvInfo
             // Fixed product key; its presence alone counts as 2015, which is why it is checked
             // before the generic scan.
             string keyPath = @"SOFTWARE\Classes\Installer\Dependencies\{d992c12e-cab2-426f-bde3-fb8c53950b0d}";
-            bool result = IsRegistryKeyExists(RegistryHive.LocalMachine, keyPath);
-            return result;
+            return IsRegistryKeyExists(RegistryHive.LocalMachine, keyPath);
         }
 
         private static bool IsRegistryKeyExists(RegistryHive hive, string key)

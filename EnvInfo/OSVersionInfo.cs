@@ -182,9 +182,9 @@ namespace EnvInfo
 				if ((OSMajorVersion < 0) || (OSMinorVersion < 0))
 					return new Version();
 				else if (BuildNumber < 0)
-					return new Version((int)OSMajorVersion, (int)OSMinorVersion);
+					return new Version(OSMajorVersion, OSMinorVersion);
 				else
-					return new Version((int)OSMajorVersion, (int)OSMinorVersion, (int)BuildNumber);
+					return new Version(OSMajorVersion, OSMinorVersion, BuildNumber);
 			}
 		}
 
