@@ -513,11 +513,11 @@ namespace EnvInfo
 						// throws.
 						switch (OSMinorVersion)
 						{
-							case 0:
+							case MinorVersionConst.Win95:
 								return OSVersion.Win95;
-							case 10:
+							case MinorVersionConst.Win98:
 								return OSVersion.Win98;
-							case 90:
+							case MinorVersionConst.WinME:
 								return OSVersion.WinME;
 							default:
 								throw new InvalidOperationException("Invalid Win32Windows MinorVersion: " + OSMinorVersion.ToString());
@@ -532,37 +532,37 @@ namespace EnvInfo
 							case OSProductType.Workstation:
 								switch (OSMajorVersion)
 								{
-									case 3:
+									case MajorVersionConst.WinNT351:
 										return OSVersion.WinNT351;
-									case 4:
+									case MajorVersionConst.WinNT4:
 										return OSVersion.WinNT4;
-									case 5:
+									case MajorVersionConst.WinNT5:
 										switch (OSMinorVersion)
 										{
-											case 0:
+											case MinorVersionConst.Win2000:
 												return OSVersion.Win2000;
-											case 1:
+											case MinorVersionConst.WinXP:
 												return OSVersion.WinXP;
 											default:
 												return OSVersion.WinXPx64;
 										}
-									case 6:
+									case MajorVersionConst.Vista:
 										switch (OSMinorVersion)
 										{
-											case 0:
+											case MinorVersionConst.Vista:
 												return OSVersion.Vista;
-											case 1:
+											case MinorVersionConst.Win7:
 												return OSVersion.Win7;
-											case 2:
+											case MinorVersionConst.Win8:
 												return OSVersion.Win8;
-											case 3:
+											case MinorVersionConst.Win8_1:
 												return OSVersion.Win8_1;
 											default:
 												// Minor versions above 3 on major 6 map to Win8_1.
 												return OSVersion.Win8_1; // default to the newest
 										}
 										break; // non-reachable
-									case 10:
+									case MajorVersionConst.Win10:
 										// Version.Build is -1 when BuildNumber is unset, so an
 										// unset build is reported as Win10. Build 22000 and above
 										// maps to Win11: 19045 gives Win10 and 22631 gives Win11.
@@ -579,34 +579,34 @@ namespace EnvInfo
 							default:
 								switch (OSMajorVersion)
 								{
-									case 3:
+									case MajorVersionConst.WinNT351:
 										return OSVersion.WinNT351;
-									case 4:
+									case MajorVersionConst.WinNT4:
 										return OSVersion.WinNT4;
-									case 5:
+									case MajorVersionConst.WinNT5:
 										switch (OSMinorVersion)
 										{
-											case 0:
+											case MinorVersionConst.Win2000:
 												return OSVersion.Win2000;
 											default:
 												return OSVersion.Win2003;
 										}
-									case 6:
+									case MajorVersionConst.Win2008:
 										switch (OSMinorVersion)
 										{
-											case 0:
+											case MinorVersionConst.Win2008:
 												return OSVersion.Win2008;
-											case 1:
+											case MinorVersionConst.Win2008R2:
 												return OSVersion.Win2008R2;
-											case 2:
+											case MinorVersionConst.Win2012:
 												return OSVersion.Win2012;
-											case 3:
+											case MinorVersionConst.Win2012R2:
 												return OSVersion.Win2012R2;
 											default:
 												return OSVersion.Win2012R2;
 										}
 										break; // non-reachable
-									case 10:
+									case MajorVersionConst.Win2016:
 										// The server build comes from EnvInfoUtil, not from this
 										// instance's BuildNumber, so a copy with a different
 										// BuildNumber still maps by the detected build. Ranges:
